@@ -26,7 +26,7 @@ namespace AirFits;
 /// the exposure fills like a real NINA session in ~300 s, and the download finishes before the title takes
 /// the card. Click at any point to jump to the end.
 /// </summary>
-internal sealed class AboutDialog : Form
+internal sealed partial class AboutDialog : Form
 {
     /// <summary>
     /// Uses the entry assembly's informational version, falling back to this assembly and then to

@@ -183,6 +183,7 @@ internal static class AsiAirDiscovery
     {
         return Regex
             .Matches(output, @"(?m)^\s*(\d{1,3}(?:\.\d{1,3}){3})\s+([0-9a-fA-F]{2}(?:[-:][0-9a-fA-F]{2}){5})")
+            .Cast<Match>()
             .Where(m =>
             {
                 // Colons are normalised to dashes so one comparison handles both formats.
@@ -421,10 +422,9 @@ internal static class AsiAirDiscovery
             CreateNoWindow = true,
             RedirectStandardOutput = true
         };
-        // When running under dotnet, the assembly path must come first so the host knows which
-        // program to run.
-        if (string.Equals(Path.GetFileNameWithoutExtension(Environment.ProcessPath!), "dotnet",
-                StringComparison.OrdinalIgnoreCase))
+        // When running under dotnet or mono, the assembly path must come first so the host knows
+        // which program to run.
+        if (Path.GetFileNameWithoutExtension(Environment.ProcessPath!).ToLowerInvariant() is "dotnet" or "mono" or "mono-sgen")
         {
             info.ArgumentList.Add(typeof(AsiAirDiscovery).Assembly.Location);
         }
@@ -477,7 +477,7 @@ internal static class AsiAirDiscovery
             }
             finally
             {
-                if (serverBuffer != nint.Zero) NetApiBufferFree(serverBuffer);
+                if (serverBuffer != IntPtr.Zero) NetApiBufferFree(serverBuffer);
             }
         }
         var resume = 0U;
@@ -519,7 +519,7 @@ internal static class AsiAirDiscovery
             }
             finally
             {
-                if (buffer != nint.Zero) NetApiBufferFree(buffer);
+                if (buffer != IntPtr.Zero) NetApiBufferFree(buffer);
             }
         }
         while (result == 234);

@@ -199,7 +199,7 @@ public static class Updates {
 /// Wraps the given TextBox in a panel that paints a rounded frame and sizes itself to the box's
 /// preferred height.
 /// </summary>
-internal sealed class InputBox : Panel {
+internal sealed partial class InputBox : Panel {
     public TextBox Box { get; }
 
     public InputBox(TextBox box) {
@@ -262,7 +262,7 @@ internal sealed class InputBox : Panel {
         g.DrawPath(pen, path);
     }
 }
-internal sealed class StarfieldHeader : Panel {
+internal sealed partial class StarfieldHeader : Panel {
     /// <summary>
     /// X and Y are fractions of the client size from 0 to 1, R is a radius in logical pixels, and
     /// Alpha is the star's opacity.
@@ -406,7 +406,7 @@ internal sealed class StarfieldHeader : Panel {
 
 /// <summary>A small toggle drawn in code: a rounded outline with a glyph that takes the accent
 /// color when on.</summary>
-internal sealed class IconToggle : Control {
+internal sealed partial class IconToggle : Control {
     /// <summary>Fires when Checked changes, whether by a click, space/enter or code.</summary>
     public event EventHandler? CheckedChanged;
 

@@ -265,7 +265,7 @@ internal static class NightTheme
 
     private static double Dim => _brightness / 100.0;
 
-    public static Color Tint(Color c, bool foreground)
+    public static Color Tint(Color c, bool useFore = true)
     {
         // Fully transparent colors, and palette 0 at full brightness, pass through unchanged.
         if (c.A == 0 || (_index == 0 && _brightness >= MaxBrightness)) return c;
@@ -282,13 +282,13 @@ internal static class NightTheme
             // text stays readable; example: black text under Mission Control at 100% becomes
             // (138,140,142).
             double luminance = Math.Max(c.R, Math.Max(c.G, c.B)) / 255.0;
-            if (foreground) luminance = Math.Max(.58, luminance);
-            return Scale(foreground ? skin.Text : skin.Back, c.A, luminance * Dim);
+            if (useFore) luminance = Math.Max(.58, luminance);
+            return Scale(useFore ? skin.Text : skin.Back, c.A, luminance * Dim);
         }
         // Example: Ruby night, a background of (30,30,40) at 100% gives u = 40/255 ≈ 0.157, so the
         // result is (32,3,0).
         double u = Math.Max(c.R, Math.Max(c.G, c.B)) / 255.0;
-        if (foreground) u = Math.Max(.58, u);
+        if (useFore) u = Math.Max(.58, u);
         u *= Dim;
         var hue = Hue;
         return Color.FromArgb(c.A, (int)(hue.R * u), (int)(hue.G * u), (int)(hue.B * u));
