@@ -230,7 +230,7 @@ internal static class AsiAirDiscovery
             Add(likely, host);
         }
         Add(likely, CaptureDevices.DefaultHost(device));
-        Add(likely, "10.0.0.1");
+        Add(likely, Environment.GetEnvironmentVariable("AIRFITS_FALLBACK_HOST") ?? "10.0.0.1");
 
         var usable = adapters.Where(a => IsUsableHost(a.Address)).ToArray();
         var gateway = usable.Where(a => a.HasGateway).ToArray();
