@@ -16,5 +16,7 @@ internal static class TestSetup {
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Home);
         Environment.SetEnvironmentVariable("AIRFITS_FALLBACK_HOST", "127.0.0.1");
         Environment.SetEnvironmentVariable("AIRFITS_UPDATE_ADDRESS", "https://127.0.0.1:1/airfits-latest.json");
+        // No message loop runs here, so awaits in the windows go on without one.
+        WindowsFormsSynchronizationContext.AutoInstall = false;
     }
 }
