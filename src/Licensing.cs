@@ -371,7 +371,7 @@ internal sealed partial class StarfieldHeader : Panel {
             // them clear of the bar row.
             float px = x * r.Width, py = y * (r.Height - LogicalToDeviceUnits(8));
             // At 96 DPI a bright star of radius 2.4 gets a streak 2.4 * 1 * 9 = 21.6 pixels long.
-            float len = radius * scale * LogicalToDeviceUnits(9);
+            float len = radius * scale * 9;
             // The gradient runs from transparent at the tail to the star's alpha at its head, so
             // each streak fades out toward the left.
             using var streak = new LinearGradientBrush(new RectangleF(px - len, py - 1f, len + 1f, 2f),
