@@ -11,7 +11,6 @@ using System.Drawing.Imaging;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Text.Json;
-using Forms = System.Windows.Forms.Application;
 
 namespace AirFits;
 
@@ -71,15 +70,15 @@ internal static class NightTheme
             if (root.ValueKind == JsonValueKind.Number) return new Saved(Math.Clamp(root.GetInt32(), 0, Names.Length - 1), MaxBrightness, false);
             // TryGetProperty throws InvalidOperationException on a non-object root such as an
             // array; missing or non-integer properties fall back to defaults.
-            int i = root.TryGetProperty("Index", out var xi) && xi.TryGetInt32(out int ii) ? ii : 0;
-            int b = root.TryGetProperty("Brightness", out var xb) && xb.TryGetInt32(out int bb) ? bb : MaxBrightness;
+            int i = root.TryGetProperty("Index", out var indexProperty) && indexProperty.TryGetInt32(out int index) ? index : 0;
+            int b = root.TryGetProperty("Brightness", out var brightnessProperty) && brightnessProperty.TryGetInt32(out int brightness) ? brightness : MaxBrightness;
             // Only a JSON true enables tinting; the string "true" reads as false.
-            bool photos = root.TryGetProperty("TintPhotos", out var xp) && xp.ValueKind == JsonValueKind.True;
+            bool photos = root.TryGetProperty("TintPhotos", out var photosProperty) && photosProperty.ValueKind == JsonValueKind.True;
             // Example: {"Index":40,"Brightness":5} loads as index 12 and brightness 25.
             return new Saved(Math.Clamp(i, 0, Names.Length - 1), Math.Clamp(b, MinBrightness, MaxBrightness), photos);
         }
         catch (Exception exception) when (exception is IOException or UnauthorizedAccessException
-             or System.Text.Json.JsonException or InvalidOperationException or FormatException) { return new Saved(0, MaxBrightness, false); }
+             or JsonException or InvalidOperationException or FormatException) { return new Saved(0, MaxBrightness, false); }
     }
 
     private static void SaveAndApply()
@@ -96,7 +95,7 @@ internal static class NightTheme
         catch (Exception exception) when (exception is IOException or UnauthorizedAccessException) { }
         // Every open form is recolored before Changed fires, so subscribers see the finished
         // state.
-        foreach (Form form in Forms.OpenForms) Apply(form);
+        foreach (Form form in Application.OpenForms) Apply(form);
         Changed?.Invoke();
     }
 
@@ -180,8 +179,8 @@ internal static class NightTheme
         {
             try
             {
-                using var face = new System.Drawing.Text.InstalledFontCollection();
-                _installed = new HashSet<string>(face.Families.Select(f => f.Name), StringComparer.OrdinalIgnoreCase);
+                using var fonts = new System.Drawing.Text.InstalledFontCollection();
+                _installed = new HashSet<string>(fonts.Families.Select(f => f.Name), StringComparer.OrdinalIgnoreCase);
             }
             catch (Exception exception) when (exception is ArgumentException or ExternalException)
             {
