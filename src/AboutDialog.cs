@@ -324,7 +324,7 @@ internal sealed partial class AboutDialog : Form
         g.InterpolationMode = InterpolationMode.HighQualityBicubic;
         g.CompositingQuality = CompositingQuality.HighQuality;
         // The destination is rounded to whole units before the bitmap is stretched into it.
-        g.DrawImage(_nebula, System.Drawing.Rectangle.Round(area), 0, 0, _nebula.Width, _nebula.Height, GraphicsUnit.Pixel, attr);
+        g.DrawImage(_nebula, Rectangle.Round(area), 0, 0, _nebula.Width, _nebula.Height, GraphicsUnit.Pixel, attr);
         g.Restore(state);
     }
 
@@ -426,23 +426,23 @@ internal sealed partial class AboutDialog : Form
                 var lit = body * (1f - target * .35f);
 
                 // Dark patches occlude, never emit.
-                var stars = SmoothStep(.52f, .72f, Fbm(sx * 3.2f + 7f, sy * 3.2f - 2f, 13)) * .8f;
-                var occluded = lit * (1f - stars);
-                flame *= 1f - stars * .7f;
+                var dust = SmoothStep(.52f, .72f, Fbm(sx * 3.2f + 7f, sy * 3.2f - 2f, 13)) * .8f;
+                var occluded = lit * (1f - dust);
+                flame *= 1f - dust * .7f;
 
                 var red = occluded * 240f + flame * 60f;
                 var green = occluded * 48f + flame * 175f;
                 var blue = occluded * 78f + flame * 205f;
 
                 // Additive (PixelFormat32bppPArgb ⇒ premultiplied): cap the brightest channel to keep colour
-                var scale = Math.Min(255f, Math.Max(red, Math.Max(green, blue)) * 1.05f);
+                var alpha = Math.Min(255f, Math.Max(red, Math.Max(green, blue)) * 1.05f);
                 var i = y * data.Stride + x * 4;
                 // Bytes go in blue, green, red, alpha order, matching 32-bit ARGB pixels in
                 // memory.
-                bytes[i + 0] = (byte)Math.Min(scale, blue);
-                bytes[i + 1] = (byte)Math.Min(scale, green);
-                bytes[i + 2] = (byte)Math.Min(scale, red);
-                bytes[i + 3] = (byte)scale;
+                bytes[i + 0] = (byte)Math.Min(alpha, blue);
+                bytes[i + 1] = (byte)Math.Min(alpha, green);
+                bytes[i + 2] = (byte)Math.Min(alpha, red);
+                bytes[i + 3] = (byte)alpha;
             }
         }
 
@@ -468,7 +468,7 @@ internal sealed partial class AboutDialog : Form
         // bits downward. The low 24 bits are then divided by 0xFFFFFF, giving a value from 0 to 1.
         var h = unchecked(x * 374761393 + y * 668265263 + seed * 982451653);
         h = unchecked((h ^ (h >>> 13)) * 1274126177);
-        return (float)(uint)(((h ^ (h >>> 16)) & 0x00FFFFFF)) / 0x00FFFFFF;
+        return (float)((h ^ (h >>> 16)) & 0x00FFFFFF) / 0x00FFFFFF;
     }
 
     private static float ValueNoise(float x, float y, int seed)
@@ -639,10 +639,10 @@ internal sealed partial class AboutDialog : Form
             };
             // Clipping to the glyph path limits the streak to the letters; the saved clip is put
             // back afterwards so later text is not clipped.
-            var state = g.Clip;
+            var clip = g.Clip;
             g.SetClip(path, CombineMode.Intersect);
             g.FillRectangle(streak, band);
-            g.Clip = state;
+            g.Clip = clip;
         }
 
         // The rule grows from the centre between TextIn + 0.2 s and TextIn + 0.8 s to 90 units
@@ -660,10 +660,10 @@ internal sealed partial class AboutDialog : Form
         using var secondary = new Font("Segoe UI", 14.5f, GraphicsUnit.Pixel);
         using var faint = new SolidBrush(Color.FromArgb(a, Muted));
         using var accent = new SolidBrush(Color.FromArgb(a, Accent));
-        using var c = new StringFormat { Alignment = StringAlignment.Center };
+        using var centre = new StringFormat { Alignment = StringAlignment.Center };
         // Version and creator lines rise together with the title and share its fade alpha.
-        g.DrawString($"Version {Version}  ·  Capture transfer for ASIAIR & Seestar", version, accent, cx, 290 + rise, c);
-        g.DrawString("Created by B. Syvetia", secondary, faint, cx, 314 + rise, c);
+        g.DrawString($"Version {Version}  ·  Capture transfer for ASIAIR & Seestar", version, accent, cx, 290 + rise, centre);
+        g.DrawString(CreatorCredit.Text, secondary, faint, cx, 314 + rise, centre);
 
         using var credit = new Font("Segoe UI", 11f, GraphicsUnit.Pixel);
         // The photo caption uses three-quarters of the fade alpha and takes the bottom-left corner
