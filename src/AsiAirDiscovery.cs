@@ -70,8 +70,8 @@ internal static class AsiAirDiscovery
         return strongAsiair == seestar
             ? null
             : strongAsiair
-                ? "ASIAIR"
-                : "Seestar";
+                ? CaptureDevices.Asiair
+                : CaptureDevices.Seestar;
     }
 
     /// <summary>
@@ -348,7 +348,7 @@ internal static class AsiAirDiscovery
     /// Returns the distinct storage paths found, sorted case-insensitively.
     /// </summary>
     internal static async Task<string[]> FindAsync(IEnumerable<string> remembered,
-        IProgress<string> progress, CancellationToken token, string device = "ASIAIR")
+        IProgress<string> progress, CancellationToken token, string device = CaptureDevices.Asiair)
     {
         device = CaptureDevices.Normalize(device);
         var neighbors = await ArpNeighborsAsync(token).ConfigureAwait(false);
@@ -460,7 +460,7 @@ internal static class AsiAirDiscovery
     /// Returns a JSON array string, which is "[]" unless the host identifies as the requested
     /// device type.
     /// </summary>
-    internal static string Probe(string host, string device = "ASIAIR")
+    internal static string Probe(string host, string device = CaptureDevices.Asiair)
     {
         var found = new List<string>();
         string? serverName = null;
@@ -493,10 +493,10 @@ internal static class AsiAirDiscovery
             {
                 // The break sits inside the try so the finally still frees a returned buffer.
                 if (result is not (0 or 234)) break;
-                var item = Marshal.SizeOf<ShareInfo>();
+                var stride = Marshal.SizeOf<ShareInfo>();
                 for (var i = 0; i < read; i++)
                 {
-                    var share = Marshal.PtrToStructure<ShareInfo>(buffer + i * item);
+                    var share = Marshal.PtrToStructure<ShareInfo>(buffer + i * stride);
                     // Type 0 is an ordinary disk share; other share types are ignored.
                     if (share.Type != 0 || !IsStorageShare(share.Name))
                         continue;

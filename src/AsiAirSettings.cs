@@ -10,7 +10,7 @@ namespace AirFits;
 sealed record AsiAirSettings(string Source, string Destination, bool ResumeOnLaunch)
 {
     public string SeestarModelOverride { get; init; } = "";
-    public string Device { get; init; } = "ASIAIR";
+    public string Device { get; init; } = CaptureDevices.Asiair;
     public string[] RecentIps { get; init; } = [];
     public bool SoundsEnabled { get; init; } = true;
     public bool DeleteAfterVerifiedDownload { get; init; }
