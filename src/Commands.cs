@@ -64,7 +64,7 @@ internal sealed class LicenseDialog : Form {
         };
         // Only a failed shell launch is swallowed (Win32Exception or InvalidOperationException),
         // so clicking the link never brings down the dialog. Other exceptions still propagate.
-        page.LinkClicked += (_, _) => { try { Process.Start(new ProcessStartInfo(KeyPage) { UseShellExecute = true }); } catch (Exception ex) when (ex is System.ComponentModel.Win32Exception or InvalidOperationException) { } };
+        page.LinkClicked += (_, _) => { try { Process.Start(new ProcessStartInfo(KeyPage) { UseShellExecute = true }); } catch (Exception ex) when (ex is Win32Exception or InvalidOperationException) { } };
         Row(stack, page);
         Row(stack, BodyLabel("Paste your key (it starts with AF-)", UiKit.Ink, top: 16));
         // Multiline only for wrapping a long key. AcceptsReturn is false, so Enter still reaches
